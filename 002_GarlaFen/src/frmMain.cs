@@ -20,6 +20,7 @@ namespace GarlaFen
     using System.Net;
     using GarlaFen.Properties;
     using System.Runtime.InteropServices;
+    using DalreNor;
 
     public partial class frmMain : Form
     {
@@ -74,7 +75,7 @@ namespace GarlaFen
         private static string strSchedule = "";
         private static string strSchedulesFolder = Application.StartupPath + "\\Schedules";
         private static string strSetsFolder = Application.StartupPath + "\\Sets";
-        private static string strMediaFolder = Application.StartupPath + "\\Media";
+        private static string strMediaFolder = Path.Combine(Application.StartupPath, "Media");
         private static string strSubstituteValFile = Application.StartupPath + "\\Substitute.val";
         #endregion
 
@@ -109,6 +110,16 @@ namespace GarlaFen
             else
             {
                 intInterval = 10000 * 2;
+            }
+
+            string strSettingsFolder = Path.Combine(Application.StartupPath, "Settings");
+            if (Directory.Exists(strSettingsFolder))
+            {
+                FileSystemWatcher objWatcher = new FileSystemWatcher(strSettingsFolder, "Variables.txt");
+                components.Add(objWatcher);
+                objWatcher.SynchronizingObject = this;
+                objWatcher.Changed += OnChanged;
+                objWatcher.EnableRaisingEvents = true;
             }
            
         }
@@ -248,7 +259,7 @@ namespace GarlaFen
                 {
                     strFilename = cllMediaFileList[i].ToString();
                     strCurrentFilename = strFilename;
-                    strFilename = strMediaFolder + "\\" + strFilename;
+                    strFilename = Path.Combine(strMediaFolder, strFilename);
 
                     if (clsFunctions.blnOtherFileExists(strFilename, ".var"))
                     {
@@ -538,7 +549,8 @@ namespace GarlaFen
         {
             Image img = new Bitmap(pnlCanvas.Width, pnlCanvas.Height);
             Bitmap bitmap = new Bitmap(@img);
-            bitmap.SetResolution(img.HorizontalResolution, img.VerticalResolution);
+            if (img.HorizontalResolution > 0) // libgdiplus (Mono) gives a new bitmap no resolution
+                bitmap.SetResolution(img.HorizontalResolution, img.VerticalResolution);
 
             using (Graphics g = Graphics.FromImage(bitmap))
             {
@@ -993,6 +1005,7 @@ namespace GarlaFen
 
         private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
         {
+            notifyIcon1.Visible = false;
         }
 
         private void subCreateWeatherCrawl(string strLocation, bool blnFahrenheit)
@@ -1124,6 +1137,7 @@ namespace GarlaFen
             if (!string.IsNullOrEmpty(strURL))
             {
                 PictureBox objNewPic = new PictureBox();
+                objNewPic.WaitOnLoad = true; // else Mono loads it at once, holding a connection this thread then waits for
                 objNewPic.ImageLocation = strURL;
                 objNewPic.SizeMode = PictureBoxSizeMode.StretchImage;
                 objNewPic.Tag = strURL;

@@ -1,0 +1,17 @@
+namespace GarlaFen
+{
+    using System;
+    using System.Windows.Forms;
+
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new frmMain());
+        }
+    }
+}
