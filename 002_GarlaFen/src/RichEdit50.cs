@@ -91,13 +91,12 @@ namespace GarlaFen
     {
         public override Type BindToType(string assemblyName, string typeName)
         {
-            string strAssembly = typeof(RichEdit50).Assembly.FullName;
             if (Regex.IsMatch(typeName, @"^([\w.]+\.)?RichEdit50$"))
             {
                 return typeof(RichEdit50);
             }
 
-            typeName = Regex.Replace(typeName, @"\[([\w.]+\.)?RichEdit50, [^\]]+\]", "[" + typeof(RichEdit50).FullName + ", " + strAssembly + "]");
+            typeName = Regex.Replace(typeName, @"\[([\w.]+\.)?RichEdit50, [^\]]+\]", "[" + typeof(RichEdit50).AssemblyQualifiedName + "]");
             return Type.GetType(typeName + ", " + assemblyName, true);
         }
     }
