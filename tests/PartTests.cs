@@ -102,7 +102,7 @@ namespace GarlaFen.Tests
         }
 
         [Fact]
-        public void RichEdit50KeepsItsTextAndPropertiesThroughTheBinderAloneAndInAList()
+        public void RichEdit50KeepsItsTextAndPropertiesThroughTheBinderAloneAndInAListAndNoOtherTypeBinds()
         {
             RichEdit50 objBox = Converter.Box("Hello #17#", new Rectangle(5, 6, 120, 30));
             objBox.Select(0, 5);
@@ -126,6 +126,7 @@ namespace GarlaFen.Tests
                 Assert.Equal(RichEdit50.GradientStyle.Horizontal, objBack.Gradient);
                 Assert.Equal(new[] { Color.Blue, Color.Lime, Color.Navy, Color.Yellow }, new[] { objBack.EffectColor, objBack.GradientColor1, objBack.GradientColor2, objBack.PanelBackColor });
             }
+            Assert.Throws<SerializationException>(() => RoundTrip<object>(new Bitmap(2, 2), null));
         }
 
         [Fact]

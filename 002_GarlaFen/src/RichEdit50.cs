@@ -1,6 +1,7 @@
 namespace GarlaFen
 {
     using System;
+    using System.Collections.Generic;
     using System.Drawing;
     using System.Runtime.Serialization;
     using System.Text.RegularExpressions;
@@ -85,10 +86,13 @@ namespace GarlaFen
 
     /// <summary>
     /// Binds the RichEdit50 named in serialized data, whatever namespace and assembly an earlier
-    /// build wrote, to this program's RichEdit50; every other type binds as written.
+    /// build wrote, to this program's RichEdit50; of other types only a list of them and what they
+    /// carry bind, and any other type is refused.
     /// </summary>
     public sealed class Version1ToVersion2DeserializationBinder : SerializationBinder
     {
+        private static readonly Type[] arrCarried = { typeof(List<RichEdit50>), typeof(Font), typeof(FontStyle), typeof(GraphicsUnit), typeof(Color), typeof(Rectangle) };
+
         public override Type BindToType(string assemblyName, string typeName)
         {
             if (Regex.IsMatch(typeName, @"^([\w.]+\.)?RichEdit50$"))
@@ -97,7 +101,10 @@ namespace GarlaFen
             }
 
             typeName = Regex.Replace(typeName, @"\[([\w.]+\.)?RichEdit50, [^\]]+\]", "[" + typeof(RichEdit50).AssemblyQualifiedName + "]");
-            return Type.GetType(typeName + ", " + assemblyName, true);
+            Type type = Array.Find(arrCarried, objType => objType.FullName == typeName);
+            if (type == null)
+                throw new SerializationException("Unexpected type in embedded text box data: " + typeName);
+            return type;
         }
     }
 }
