@@ -65,6 +65,14 @@ namespace GarlaFen.Tests
                 }
                 Assert.Equal("hello", new IniFile(strIni).IniReadValue("NOTES", "Text"));
 
+                var objNewImage = new Bitmap(3, 2);
+                objNewImage.SetPixel(1, 1, Color.FromArgb(255, 200, 10, 30));
+                new clsEmbedImage().EmbedImageToFile(strIni, objNewImage);
+                var objReloaded = new clsEmbedImage();
+                objReloaded.LoadFile(strIni);
+                Assert.Equal(objNewImage.GetPixel(1, 1), ((Bitmap)objReloaded.FilesImage).GetPixel(1, 1));
+                Assert.StartsWith("[NOTES]\r\nText=hello\r\n", objReloaded.Notes);
+
                 var objNone = new clsEmbedImage();
                 objNone.LoadFile(strPlain);
                 Assert.Null(objNone.FilesImage);

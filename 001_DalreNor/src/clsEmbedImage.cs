@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
 
 namespace DalreNor
 {
@@ -39,6 +40,9 @@ namespace DalreNor
 
             var tvtFile = new IniFile(path);
             tvtFile.IniWriteValue("IMAGE", "Data", string.Empty);
+
+            //Drop an image embedded before, so that the new one is the one loaded back
+            File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), jpegLeadIn + @"[\s\S]*?" + jpegLeadOut + @"\r?\n?", string.Empty));
 
             //Create lead in and lead out strings to the file
             using (var sw = new StreamWriter(path, true))
@@ -86,7 +90,6 @@ namespace DalreNor
             if (allText.Contains(jpegLeadIn))
             {
                 Notes = allText.Substring(0, allText.IndexOf(jpegLeadIn));
-                Notes = "Data=";
 
                 var imgStr = allText.Substring(allText.IndexOf(jpegLeadIn), allText.IndexOf(jpegLeadOut) - allText.IndexOf(jpegLeadIn));
 
