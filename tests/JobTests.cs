@@ -35,12 +35,12 @@ namespace GarlaFen.Tests
             Run.Write("finance.xml", "<finances>" + Company("UPCO", "Up Corporation", "12.50", "+0.52") + Company("DNCO", "Down, Inc.", "7.25", "-1.10") + "</finances>");
 
             Run.Write("Substitute.val", "[SUBSTITUTIONS]\r\nShort Day Of Week (Tue)=Wednesday, a long day indeed\r\nDay Of Month (17)=seventeenth\r\n");
-            Run.Write("Media/x.rtf", @"{\rtf1\ansi{\fonttbl{\f0 DejaVu Sans;}}\f0\fs40 #Tue# the #17#\par}");
+            Run.Write("Media/x.rtf", @"{\rtf1\ansi{\fonttbl{\f0 DejaVu Sans;}}\f0\fs40 #1 news: #Tue# the #17#\par}");
 
             RichEdit50 objShadow = Converter.Box("Shadow", new Rectangle(10, 10, 300, 40));
             objShadow.Effect = RichEdit50.TextEffect.Shadow;
             objShadow.EffectColor = Color.Red;
-            RichEdit50 objGradient = Converter.Box("Gradient #17#", new Rectangle(10, 100, 300, 40));
+            RichEdit50 objGradient = Converter.Box("#1 Gradient #17#", new Rectangle(10, 100, 300, 40));
             objGradient.Gradient = RichEdit50.GradientStyle.Vertical;
             objGradient.GradientColor1 = Color.Lime;
             objGradient.GradientColor2 = Color.Green;

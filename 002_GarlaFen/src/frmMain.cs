@@ -794,7 +794,7 @@ namespace GarlaFen
             {
                 strText = objRTB.Text;
 
-                fPos = strText.IndexOf("#", strText.StartsWith("#") ? fPos : fPos + 1);
+                fPos = strText.IndexOf("#", strText.StartsWith("#") && sPos == 0 ? fPos : fPos + 1);
 
                 if (fPos == -1) { break; }
 
@@ -820,7 +820,7 @@ namespace GarlaFen
 
             while (fPos > -1 && strOrigText.Contains("#"))
             {
-                fPos = strOrigText.IndexOf("#", strOrigText.StartsWith("#") ? fPos : fPos + 1);
+                fPos = strOrigText.IndexOf("#", strOrigText.StartsWith("#") && sPos == 0 ? fPos : fPos + 1);
 
                 if (fPos == -1) { break; }
 
