@@ -45,6 +45,7 @@ namespace GarlaFen.Tests
             objGradient.GradientColor1 = Color.Lime;
             objGradient.GradientColor2 = Color.Green;
             Run.Write("Media/y.var", Converter.Embedded("[PNLCANVAS]\r\nWidth=400\r\nHeight=200\r\nZoomPercentage=1\r\n[RICHTEXTBOX]\r\nQTY=2\r\n", new List<RichEdit50> { objShadow, objGradient }));
+            Run.Write("Media/v.var", "[PNLCANVAS]\r\nWidth=\r\nHeight=200\r\n[RICHTEXTBOX]\r\nQTY=1\r\n");
 
             Run.Write("Media/z.rtx", "[SETTINGS]\r\nType=Standard\r\n" + Converter.Blob(Converter.Box("Old #17#", new Rectangle(0, 0, 200, 40))));
             Run.Write("Media/b.rtx", "[SETTINGS]\r\nType=Standard\r\nnot a blob");
@@ -59,7 +60,7 @@ namespace GarlaFen.Tests
 
             Run.Write("Media/f.rtx", Converter.Embedded("[SETTINGS]\r\nType=Finance\r\n[FINANCE]\r\nUrl=" + Run.Path2("finance.xml") + "\r\n", Converter.Box("", Rectangle.Empty)));
 
-            Run.Write("Settings/Variables.txt", "b.png\nX.png\ny.png\nz.png\nwf.png\nwc.png\nwn.png\nr.png\nu.png\nf.png\n");
+            Run.Write("Settings/Variables.txt", "b.png\nX.png\ny.png\nv.png\nz.png\nwf.png\nwc.png\nwn.png\nr.png\nu.png\nf.png\n");
             Run.Start("1");
         }
 
@@ -104,12 +105,14 @@ namespace GarlaFen.Tests
         }
 
         [Fact]
-        public void LayoutDrawsEachBoxWithItsEffectAndGradient()
+        public void LayoutDrawsEachBoxWithItsEffectAndGradientAndABrokenOneIsLoggedWithoutTheLastOnesBoxes()
         {
             Bitmap objPng = Run.Png("y.png");
             Assert.Equal(new Size(400, 200), objPng.Size);
             Assert.True(Converter.HasColor(objPng, c => c.A > 128 && c.R > 200 && c.G < 60 && c.B < 60), "no red shadow");
             Assert.True(Converter.HasColor(objPng, c => c.A > 128 && c.G > 200 && c.R < 60 && c.B < 60), "no lime gradient");
+            Assert.False(Converter.HasColor(Run.Png("v.png"), Dark), "the last layout's boxes drawn");
+            Assert.Contains("error occurred opening " + Run.Path2("Media/v.png"), Run.Log);
         }
 
         [Fact]

@@ -535,6 +535,8 @@ namespace GarlaFen
             }
             catch (Exception ex)
             {
+                cllRTB.Clear();
+                clsFunctions.subSaveLog("The following error occurred opening " + strCurrentFilename + ": " + ex.Message.ToString());
             }
         }
 
@@ -746,6 +748,7 @@ namespace GarlaFen
                 pnlCanvas.Width = objRTBOrig.Width;
                 pnlCanvas.Height = objRTBOrig.Height;
 
+                cllRTB.Clear();
                 cllRTB.Add(objRTBOrig);
 
                 objRTBOrig.Select(0, 1);
