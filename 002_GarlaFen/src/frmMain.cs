@@ -711,7 +711,7 @@ namespace GarlaFen
                 if (strFilename != null)
                 {
                     bitmap.Save(ms, ImageFormat.Png);
-                    byte[] array = ms.GetBuffer();
+                    byte[] array = ms.ToArray();
                     File.WriteAllBytes(strFilename, array);
                 }
 
@@ -1730,7 +1730,7 @@ namespace GarlaFen
                             {
                                 bmp.Save(ms, jpgInfo, pngTwo);
                                 
-                                byte[] array = ms.GetBuffer();
+                                byte[] array = ms.ToArray();
                                 File.WriteAllBytes(strFilename, array);
                             }
                             ey.Dispose();
@@ -1744,7 +1744,7 @@ namespace GarlaFen
                                 using (MemoryStream ms = new MemoryStream())
                                 {
                                     bmp.Save(ms, ImageFormat.Bmp);
-                                    byte[] array = ms.GetBuffer();
+                                    byte[] array = ms.ToArray();
                                     File.WriteAllBytes(strFilename, array);
                                 }
                             }
