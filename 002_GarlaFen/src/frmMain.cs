@@ -61,7 +61,7 @@ namespace GarlaFen
         private static string strVariablesFile = Application.StartupPath + "\\Settings\\Variables.txt";
         private List<RichEdit50> cllRTB = new List<RichEdit50>();
         private string strCurrentFilename = string.Empty;
-        private string strLastRSSFeedText = string.Empty;
+        private Dictionary<string, string> cllLastRSSFeedText = new Dictionary<string, string>();
         public ArrayList cllObjects;
 
         /// <summary>
@@ -1273,7 +1273,9 @@ namespace GarlaFen
 
                                     Size size = new Size(100, 200);
 
-                                    g.FillRectangle(new SolidBrush(objOrigrtb.SelectionBackColor), rect0);
+                                    SolidBrush objBackBrush = new SolidBrush(objOrigrtb.SelectionBackColor);
+                                    g.FillRectangle(objBackBrush, rect0);
+                                    objBackBrush.Dispose();
                                 }
 
                                 if (objOrigrtb.Effect == RichEdit50.TextEffect.None)
@@ -1581,8 +1583,10 @@ namespace GarlaFen
 
                         string strSavedText = objRTB.Text;
 
-                        if (strSavedText.Equals(strLastRSSFeedText, StringComparison.Ordinal))
+                        if (cllLastRSSFeedText.ContainsKey(strFilename) && strSavedText.Equals(cllLastRSSFeedText[strFilename], StringComparison.Ordinal))
                         {
+                            g.Dispose();
+                            bmp.Dispose();
                             return;
                         }
 
@@ -1633,7 +1637,9 @@ namespace GarlaFen
 
                                     Size size = new Size(100, 200);
 
-                                    g.FillRectangle(new SolidBrush(objRTB.SelectionBackColor), rect0);
+                                    SolidBrush objBackBrush = new SolidBrush(objRTB.SelectionBackColor);
+                                    g.FillRectangle(objBackBrush, rect0);
+                                    objBackBrush.Dispose();
 
                                 }
 
@@ -1699,7 +1705,7 @@ namespace GarlaFen
 
                         if (Type == CrawlType.RSSFeed)
                         {
-                            strLastRSSFeedText = objRTB.Text;
+                            cllLastRSSFeedText[strFilename] = objRTB.Text;
                         }
                     }
                 }
@@ -1781,7 +1787,7 @@ namespace GarlaFen
         {
 
             string strFont = strFontName;
-            Font theFont = new Font(strFont, (float)objOriginalFont.Size, objOriginalFont.Style, GraphicsUnit.Pixel);
+            using (Font theFont = new Font(strFont, (float)objOriginalFont.Size, objOriginalFont.Style, GraphicsUnit.Pixel))
             if (theFont.Name == strFont)
                 return objOriginalFont; //font existed
             return new Font("Arial", objOriginalFont.Size, objOriginalFont.Style, GraphicsUnit.Pixel);
