@@ -326,9 +326,9 @@ namespace GarlaFen
 
                     string fileContent;
                     StringBuilder sb = new StringBuilder();
-                    char[] chars = new char[1024];
+                    char[] chars = new char[ChunkSize];
                     long totalBytes = 0, length;
-                    int bytesRead = 1024;
+                    int bytesRead = ChunkSize;
 
                     using (var reader = new StreamReader(srtx.path))
                     {
@@ -481,10 +481,10 @@ namespace GarlaFen
                     {
                         List<RichEdit50> cllRTBAtEnd = new List<RichEdit50>();
 
-                        char[] chars = new char[1024];
+                        char[] chars = new char[ChunkSize];
 
                         long totalBytes = 0, length;
-                        int bytesRead = 1024;
+                        int bytesRead = ChunkSize;
                         string fileContent;
 
                         using (var reader = new StreamReader(svar.path))
