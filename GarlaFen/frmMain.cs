@@ -289,8 +289,6 @@ namespace GarlaFen
 
             objRTB = (RichEdit50)subConvertRTFVariables(objRTB);
 
-            string strText = objRTB.Text;
-
             Size finalSize = getCrawlSize(objRTB);
 
             objRTB.Width = finalSize.Width;
@@ -327,28 +325,19 @@ namespace GarlaFen
                     string fileContent;
                     StringBuilder sb = new StringBuilder();
                     char[] chars = new char[ChunkSize];
-                    long totalBytes = 0, length;
                     int bytesRead = ChunkSize;
 
                     using (var reader = new StreamReader(srtx.path))
                     {
-                        length = reader.BaseStream.Length;
                         while(bytesRead > 0)
                         {
                             bytesRead = reader.Read(chars, 0, ChunkSize);
                             sb.Append(chars, 0, bytesRead);
-                            totalBytes += bytesRead;
                          }
 
                         fileContent = sb.ToString();
-                        RichEdit50 objRTB = new RichEdit50(true);
-                        string strLocation = String.Empty;
-
-                        strLocation = srtx.IniReadValue("PNLCANVAS", "Location");
-
-                        string strRSSFeed = string.Empty;
-
-                        strRSSFeed = srtx.IniReadValue("PNLCANVAS", "RSSFeed");
+                        RichEdit50 objRTB;
+                        string strLocation = srtx.IniReadValue("PNLCANVAS", "Location");
 
                         string strMediaType = srtx.IniReadValue("SETTINGS", "Type");
 
@@ -483,19 +472,16 @@ namespace GarlaFen
 
                         char[] chars = new char[ChunkSize];
 
-                        long totalBytes = 0, length;
                         int bytesRead = ChunkSize;
                         string fileContent;
 
                         using (var reader = new StreamReader(svar.path))
                         {
                             StringBuilder sb = new StringBuilder();
-                            length = reader.BaseStream.Length;
                             while (bytesRead > 0)
                             {
                                 bytesRead = reader.Read(chars, 0, ChunkSize);
                                 sb.Append(chars, 0, bytesRead);
-                                totalBytes += bytesRead;
                             }
 
                             fileContent = sb.ToString();
@@ -631,8 +617,6 @@ namespace GarlaFen
                                 int gradAngle = 0;
                                 if (objRTB.Gradient == RichEdit50.GradientStyle.Vertical) gradAngle = 90;
 
-                                SizeF size = g.MeasureString(strSavedText, objRTB.Font, objRTB.Width, objFormat);
-
                                 LinearGradientBrush brush = new LinearGradientBrush(new RectangleF(objRTB.Left, objRTB.Top, objRTB.Bounds.Width, objRTB.SelectionFont.Height), objRTB.GradientColor1, objRTB.GradientColor2, gradAngle, false);
                                 try
                                 {
@@ -667,8 +651,7 @@ namespace GarlaFen
                                     float emSize = g.DpiY * objRTB.SelectionFont.Size / 72;
 
                                     objGPath.AddString(strSavedText, objRTB.SelectionFont.FontFamily, (int)objRTB.SelectionFont.Style, emSize, objRect, objFormat);
-                                    Color strTest = objRTB.EffectColor;
-                                    Pen objPen = new Pen(strTest, 2);
+                                    Pen objPen = new Pen(objRTB.EffectColor, 2);
                                     try
                                     {
                                         g.DrawPath(objPen, objGPath);
@@ -737,7 +720,6 @@ namespace GarlaFen
                 }
 
                 objRTBOrig = (RichEdit50)subConvertRTFVariables(objRTBOrig);
-                string strText = objRTBOrig.Text;
                 Size finalSize = getCrawlSize(objRTBOrig);
 
                 objRTBOrig.Width = finalSize.Width;
@@ -1000,8 +982,7 @@ namespace GarlaFen
         private string strRSSFeedText(string strFilename)
         {
             IniFile subsVal = new IniFile(strSubstituteValFile);
-            string strReturn = string.Empty;
-            strReturn = subsVal.IniReadValue("SUBSTITUTIONS", strFilename.Replace(".png", string.Empty));
+            string strReturn = subsVal.IniReadValue("SUBSTITUTIONS", strFilename.Replace(".png", string.Empty));
 
             return strReturn;
         }
@@ -1019,8 +1000,7 @@ namespace GarlaFen
             cllObjects.Clear();
 
             //Information for current
-            Conditions cnd = new Conditions();
-            cnd = clsWeather.GetCurrentConditions(strLocation);
+            Conditions cnd = clsWeather.GetCurrentConditions(strLocation);
 
             if (cnd != null)
             {
@@ -1032,8 +1012,7 @@ namespace GarlaFen
 
                 subAddControl(strCurrents2, string.Empty);
 
-                List<Conditions> drvCND = new List<Conditions>();
-                drvCND = clsWeather.GetForecast(strLocation);
+                List<Conditions> drvCND = clsWeather.GetForecast(strLocation);
 
                 foreach (Conditions strConditions in drvCND)
                 {
@@ -1271,8 +1250,6 @@ namespace GarlaFen
                                              Convert.ToInt32(objNewRTB.Bounds.Width / (printScale / 100)),
                                               Convert.ToInt32(objNewRTB.Bounds.Height / (printScale / 100)));
 
-                                    Size size = new Size(100, 200);
-
                                     SolidBrush objBackBrush = new SolidBrush(objOrigrtb.SelectionBackColor);
                                     g.FillRectangle(objBackBrush, rect0);
                                     objBackBrush.Dispose();
@@ -1304,8 +1281,7 @@ namespace GarlaFen
 
                                         objGPath.AddString(strSavedText, objOrigrtb.Font.FontFamily, (int)objOrigrtb.Font.Style, emSize, objRect, objFormat);
 
-                                        Color strTest = objOrigrtb.EffectColor;
-                                        Pen objPen = new Pen(strTest, 2);
+                                        Pen objPen = new Pen(objOrigrtb.EffectColor, 2);
                                         try
                                         {
                                             g.DrawPath(objPen, objGPath);
@@ -1377,10 +1353,8 @@ namespace GarlaFen
 
         private Object subDownloadImage(string strImage)
         {
-            string url = strImage;
-
             WebClient client = new WebClient();
-            byte[] bytes = client.DownloadData(url);
+            byte[] bytes = client.DownloadData(strImage);
 
             var imgStream = new MemoryStream(bytes);
             Image image = Image.FromStream(imgStream);
@@ -1392,14 +1366,11 @@ namespace GarlaFen
         {
             intStartingPoint = 2;
             cllObjects.Clear();
-            string strUrl = strRSS;
             string strRSSFeed = string.Empty;
-
-            strRSSFeed = string.Empty;
             try
             {
                 XDocument doc;
-                using (XmlReader objReader = XmlReader.Create(strUrl, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore }))
+                using (XmlReader objReader = XmlReader.Create(strRSS, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore }))
                 {
                     doc = XDocument.Load(objReader);
                 }
@@ -1629,13 +1600,10 @@ namespace GarlaFen
                                 if (!objRTB.BackColorTransparent)
                                 {
                                     objRTB.AutoSize = true;
-                                    Rectangle rect = objRTB.Bounds;
                                     Rectangle rect0 = new Rectangle(Convert.ToInt32(objRTB.Bounds.X - 6),
                                      Convert.ToInt32(objRTB.Bounds.Top),
                                              Convert.ToInt32(objRTB.Bounds.Width),
                                               Convert.ToInt32(objRTB.Bounds.Height));
-
-                                    Size size = new Size(100, 200);
 
                                     SolidBrush objBackBrush = new SolidBrush(objRTB.SelectionBackColor);
                                     g.FillRectangle(objBackBrush, rect0);
@@ -1669,8 +1637,7 @@ namespace GarlaFen
 
                                         objGPath.AddString(objRTB.Text, objRTB.Font.FontFamily, (int)objRTB.Font.Style, emSize, objRect, objFormat);
 
-                                        Color strTest = objRTB.EffectColor;
-                                        Pen objPen = new Pen(strTest, 2);
+                                        Pen objPen = new Pen(objRTB.EffectColor, 2);
                                         try
                                         {
                                             g.DrawPath(objPen, objGPath);
@@ -1779,16 +1746,14 @@ namespace GarlaFen
             using (frmOptions objOptions = new frmOptions())
             {
                 objOptions.ShowDialog();
-                DialogResult objDR = objOptions.DialogResult;
             }
         }
 
         private Font SetFontFinal(string strFontName, Font objOriginalFont)
         {
 
-            string strFont = strFontName;
-            using (Font theFont = new Font(strFont, (float)objOriginalFont.Size, objOriginalFont.Style, GraphicsUnit.Pixel))
-            if (theFont.Name == strFont)
+            using (Font theFont = new Font(strFontName, (float)objOriginalFont.Size, objOriginalFont.Style, GraphicsUnit.Pixel))
+            if (theFont.Name == strFontName)
                 return objOriginalFont; //font existed
             return new Font("Arial", objOriginalFont.Size, objOriginalFont.Style, GraphicsUnit.Pixel);
 
