@@ -213,7 +213,7 @@ namespace GarlaFen
                         {
                             for (int i = 0; i < cllMediaFileList.Count; i++)
                             {
-                                strLowerCase = cllMediaFileList[i].ToString();
+                                strLowerCase = cllMediaFileList[i];
                                 sw.WriteLine(strLowerCase.ToLower());
                             }
                         }
@@ -257,7 +257,7 @@ namespace GarlaFen
             {
                 for (int i = 0; i < cllMediaFileList.Count; i++)
                 {
-                    strFilename = cllMediaFileList[i].ToString();
+                    strFilename = cllMediaFileList[i];
                     strCurrentFilename = strFilename;
                     strFilename = Path.Combine(strMediaFolder, strFilename);
 
@@ -450,7 +450,7 @@ namespace GarlaFen
             }
             catch (Exception ex)
             {
-                clsFunctions.subSaveLog("The following error occurred opening " + strCurrentFilename + ": " + ex.Message.ToString());
+                clsFunctions.subSaveLog("The following error occurred opening " + strCurrentFilename + ": " + ex.Message);
             }
         }
 
@@ -522,7 +522,7 @@ namespace GarlaFen
             catch (Exception ex)
             {
                 cllRTB.Clear();
-                clsFunctions.subSaveLog("The following error occurred opening " + strCurrentFilename + ": " + ex.Message.ToString());
+                clsFunctions.subSaveLog("The following error occurred opening " + strCurrentFilename + ": " + ex.Message);
             }
         }
 
@@ -536,7 +536,7 @@ namespace GarlaFen
         private void subSaveImage(string strFilename)
         {
             Image img = new Bitmap(pnlCanvas.Width, pnlCanvas.Height);
-            Bitmap bitmap = new Bitmap(@img);
+            Bitmap bitmap = new Bitmap(img);
             if (img.HorizontalResolution > 0) // libgdiplus (Mono) gives a new bitmap no resolution
                 bitmap.SetResolution(img.HorizontalResolution, img.VerticalResolution);
 
@@ -893,7 +893,7 @@ namespace GarlaFen
 
                     case "#Visibility Miles#":
                         strVariable = strGetSubstitute("Visibility Miles");
-                        strVariable += " miles"; ;
+                        strVariable += " miles";
                         break;
 
                     case "#Barometer Metric#":
@@ -902,7 +902,7 @@ namespace GarlaFen
 
                     case "#Barometer US#":
                         strVariable = strGetSubstitute("Barometer US");
-                        strVariable += " PSI"; ;
+                        strVariable += " PSI";
                         break;
 
                     case "#Temperature Celsius#":
@@ -1103,7 +1103,7 @@ namespace GarlaFen
                     }
 
                                        
-                    objRTB.Font = new Font("Arial", (float)objRTB.Font.Size);
+                    objRTB.Font = new Font("Arial", objRTB.Font.Size);
                    
                 }
 
@@ -1175,7 +1175,7 @@ namespace GarlaFen
 
 
             Image img = new Bitmap(pnlCanvas.Width, height);
-            Bitmap bitmap = new Bitmap(@img);
+            Bitmap bitmap = new Bitmap(img);
             RichEdit50 objOrigrtb = cllRTB[0];
 
             using (Graphics g = Graphics.FromImage(bitmap))
@@ -1429,7 +1429,7 @@ namespace GarlaFen
                     using (Graphics g = objRTB .CreateGraphics())
                     {
                         objSize = g.MeasureString(objRTB.Text, objRTB.Font);
-                        objSize.Width = (float)subMeasureStringWidth(g, objRTB.Text, objRTB.Font);
+                        objSize.Width = subMeasureStringWidth(g, objRTB.Text, objRTB.Font);
                     }
 
                     RSSFeedWidth = (int)Math.Ceiling(objSize.Width);
@@ -1463,9 +1463,9 @@ namespace GarlaFen
 
         private int subCalculateRTBHeight(RichEdit50 objRTB, SizeF objSize)
         {
-            double dWidth = (double)objSize.Width;
+            double dWidth = objSize.Width;
 
-            double dXRest = (double)dWidth / 65535;
+            double dXRest = dWidth / 65535;
 
             int iXRest = (int)Math.Ceiling(dXRest) + 1;
 
@@ -1600,10 +1600,10 @@ namespace GarlaFen
                                 if (!objRTB.BackColorTransparent)
                                 {
                                     objRTB.AutoSize = true;
-                                    Rectangle rect0 = new Rectangle(Convert.ToInt32(objRTB.Bounds.X - 6),
-                                     Convert.ToInt32(objRTB.Bounds.Top),
-                                             Convert.ToInt32(objRTB.Bounds.Width),
-                                              Convert.ToInt32(objRTB.Bounds.Height));
+                                    Rectangle rect0 = new Rectangle(objRTB.Bounds.X - 6,
+                                     objRTB.Bounds.Top,
+                                             objRTB.Bounds.Width,
+                                              objRTB.Bounds.Height);
 
                                     SolidBrush objBackBrush = new SolidBrush(objRTB.SelectionBackColor);
                                     g.FillRectangle(objBackBrush, rect0);
@@ -1752,7 +1752,7 @@ namespace GarlaFen
         private Font SetFontFinal(string strFontName, Font objOriginalFont)
         {
 
-            using (Font theFont = new Font(strFontName, (float)objOriginalFont.Size, objOriginalFont.Style, GraphicsUnit.Pixel))
+            using (Font theFont = new Font(strFontName, objOriginalFont.Size, objOriginalFont.Style, GraphicsUnit.Pixel))
             if (theFont.Name == strFontName)
                 return objOriginalFont; //font existed
             return new Font("Arial", objOriginalFont.Size, objOriginalFont.Style, GraphicsUnit.Pixel);
