@@ -464,7 +464,7 @@ namespace GarlaFen
                     pnlCanvas.Width = Convert.ToInt32(svar.IniReadValue("PNLCANVAS", "Width"));
                     pnlCanvas.Height = Convert.ToInt32(svar.IniReadValue("PNLCANVAS", "Height"));
 
-                    double db = string.IsNullOrEmpty(svar.IniReadValue("PNLCANVAS", "ZoomPercentage")) ? 1 : Convert.ToDouble(svar.IniReadValue("PNLCANVAS", "ZoomPercentage"));
+                    double dZoom = string.IsNullOrEmpty(svar.IniReadValue("PNLCANVAS", "ZoomPercentage")) ? 1 : Convert.ToDouble(svar.IniReadValue("PNLCANVAS", "ZoomPercentage"));
 
                     if (Convert.ToInt32(svar.IniReadValue("RICHTEXTBOX", "QTY")) > 0)
                     {
@@ -511,7 +511,7 @@ namespace GarlaFen
 
                             foreach (RichEdit50 objRTB in cllRTBAtEnd)
                             {
-                                objRTB.Scale((float)100 / (float)(db * 100));
+                                objRTB.Scale((float)100 / (float)(dZoom * 100));
                                 subAddRichEdit50(objRTB);
                             }
                         }
@@ -760,8 +760,8 @@ namespace GarlaFen
 
             using (Graphics g = this.CreateGraphics())
             {
-                SizeF objString = g.MeasureString(objRTB.Text, objRTB.SelectionFont);
-                objRTB.Width = (int)objString.Width;
+                SizeF objTextSize = g.MeasureString(objRTB.Text, objRTB.SelectionFont);
+                objRTB.Width = (int)objTextSize.Width;
             }
             objRTB.Height = Convert.ToInt32(fHeight * 1.75);
 
@@ -1012,15 +1012,15 @@ namespace GarlaFen
 
                 subAddControl(strCurrents2, string.Empty);
 
-                List<Conditions> drvCND = clsWeather.GetForecast(strLocation);
+                List<Conditions> cllForecast = clsWeather.GetForecast(strLocation);
 
-                foreach (Conditions strConditions in drvCND)
+                foreach (Conditions objForecastDay in cllForecast)
                 {
-                    string strCond = strFullDayName(strConditions.DayOfWeek) + ":  " + strConditions.Condition;
-                    string strTemp = "High: " + (blnFahrenheit ? strConditions.High : ((int.Parse(strConditions.High) - 32) * 5 / 9).ToString()) + "° Low: " + (blnFahrenheit ? strConditions.Low : ((int.Parse(strConditions.Low) - 32) * 5 / 9).ToString()) + "°";
+                    string strCond = strFullDayName(objForecastDay.DayOfWeek) + ":  " + objForecastDay.Condition;
+                    string strTemp = "High: " + (blnFahrenheit ? objForecastDay.High : ((int.Parse(objForecastDay.High) - 32) * 5 / 9).ToString()) + "° Low: " + (blnFahrenheit ? objForecastDay.Low : ((int.Parse(objForecastDay.Low) - 32) * 5 / 9).ToString()) + "°";
 
 
-                    subAddControl(strCond, strConditions.Icon);
+                    subAddControl(strCond, objForecastDay.Icon);
                     subAddControl(strTemp, string.Empty);
                 }
 
@@ -1683,31 +1683,31 @@ namespace GarlaFen
                     {
                         try
                         {
-                            ImageCodecInfo jpgInfo = null;
-                            EncoderParameter ey = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)100);
+                            ImageCodecInfo pngInfo = null;
+                            EncoderParameter objQuality = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)100);
                             ImageCodecInfo[] arrayICI = ImageCodecInfo.GetImageEncoders();
                             
-                            EncoderParameters pngTwo = new EncoderParameters(1);
-                            pngTwo.Param[0] = ey;
+                            EncoderParameters objEncoderParameters = new EncoderParameters(1);
+                            objEncoderParameters.Param[0] = objQuality;
 
                             for (int a = 0; a < arrayICI.Length; a++)
                             {
                                 if (arrayICI[a].MimeType == "image/png")
                                 {
-                                    jpgInfo = arrayICI[a];
+                                    pngInfo = arrayICI[a];
                                     break;
                                 }
                             }
 
                             using (MemoryStream ms = new MemoryStream())
                             {
-                                bmp.Save(ms, jpgInfo, pngTwo);
+                                bmp.Save(ms, pngInfo, objEncoderParameters);
                                 
                                 byte[] array = ms.ToArray();
                                 File.WriteAllBytes(strFilename, array);
                             }
-                            ey.Dispose();
-                            pngTwo.Dispose();
+                            objQuality.Dispose();
+                            objEncoderParameters.Dispose();
                         }
                         catch (Exception ex)
                         {
