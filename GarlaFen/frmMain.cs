@@ -1091,15 +1091,11 @@ namespace GarlaFen
                     objRTB.ForeColor = Color.FromName(strColor);
                     if (strColor == "Red")
                     {
-                        char cRed = '▼';
-                        string strRed = Char.ConvertFromUtf32(cRed);
-                        objRTB.Text = objRTB.Text.Replace("-", strRed);
+                        objRTB.Text = objRTB.Text.Replace("-", "▼");
                     }
                     else if (strColor == "Green")
                     {
-                        char cGreen = '▲';
-                        string strGreen = Char.ConvertFromUtf32(cGreen);
-                        objRTB.Text = objRTB.Text.Replace("+", strGreen);
+                        objRTB.Text = objRTB.Text.Replace("+", "▲");
                     }
 
                                        
